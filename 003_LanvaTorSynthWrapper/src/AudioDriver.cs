@@ -1,0 +1,49 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace LanvaTorSynthWrapper
+{
+	/// <summary>
+	/// Owns a native audio driver bound to a synth and settings. It keeps no reference to either
+	/// managed wrapper, so callers keep both alive as long as the driver.
+	/// </summary>
+	public class AudioDriver : IDisposable
+	{
+		unsafe _lanvator_audio_driver_t* driver;
+		public unsafe AudioDriver(Settings settings, Synthesizer synth)
+		{
+			_lanvator_hashtable_t* settingsObj = settings.settings;
+			driver = Module1.new_lanvator_audio_driver(settingsObj, synth.GetSynthObject());
+		}
+
+		~AudioDriver()
+		{
+			Dispose(false);
+		}
+
+		unsafe void ReleaseDriver()
+		{
+			Module1.delete_lanvator_audio_driver(driver);
+			driver = null;
+		}
+
+		[System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
+		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if (disposing)
+			{
+				Module1.delete_lanvator_audio_driver(driver);
+				driver = null;
+			}
+			else { 
+				ReleaseDriver();
+			}
+		}
+
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}

@@ -1,0 +1,96 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace LanvaTorSynthWrapper
+{
+	/// <summary>
+	/// Owns a native sequencer. SendNoteOn targets the synth registered most recently through
+	/// AddSynthesizer.
+	/// </summary>
+	public class Sequencer : IDisposable
+	{
+		private unsafe _lanvator_sequencer_t* seq;
+		private short seqSynthId;
+
+		public unsafe Sequencer()
+		{
+			seq = Module1.new_lanvator_sequencer();
+		}
+
+		~Sequencer()
+		{
+			Dispose(false);
+		}
+
+		unsafe void ReleaseSequencer()
+		{
+			Module1.delete_lanvator_sequencer(seq);
+			seq = null;
+		}
+
+		public unsafe void AddSynthesizer(Synthesizer synth)
+		{
+			// Registering another synth overwrites the stored id. Before any registration the id
+			// is 0, and SendNoteOn uses that as its destination.
+			seqSynthId = Module1.lanvator_sequencer_register_avnexsynth(seq, synth.GetSynthObject());
+		}
+
+		public unsafe void PlayEvent(Event ev)
+		{
+			Module1.lanvator_sequencer_send_now(seq, ev.GetEventObject());
+		}
+
+		public unsafe void PlayEventAt(Event ev, uint time, [MarshalAs(UnmanagedType.U1)] bool absolute)
+		{
+			Module1.lanvator_sequencer_send_at(seq, ev.GetEventObject(), time, absolute ? 1 : 0);
+		}
+
+		public unsafe uint GetCurrentTick()
+		{
+			return Module1.lanvator_sequencer_get_tick(seq);
+		}
+
+		public unsafe double GetTickScale()
+		{
+			return Module1.lanvator_sequencer_get_time_scale(seq);
+		}
+
+		public unsafe void SetTickScale(double tps)
+		{
+			Module1.lanvator_sequencer_set_time_scale(seq, tps);
+		}
+
+		/// <summary>
+		/// Velocity is fixed at 127, the source is -1, and time is passed as absolute. The
+		/// temporary event is handed to the sequencer before it is deleted here.
+		/// </summary>
+		public unsafe void SendNoteOn(int chan, short key, uint time)
+		{
+			_lanvator_event_t* ev = Module1.new_lanvator_event();
+			Module1.lanvator_event_set_source(ev, -1);
+			Module1.lanvator_event_set_dest(ev, (int)seqSynthId);
+			Module1.lanvator_event_noteon(ev, chan, key, 127);
+			Module1.lanvator_sequencer_send_at(seq, ev, time, 1);
+			Module1.delete_lanvator_event(ev);
+		}
+
+		[System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
+		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if (disposing)
+			{
+				Module1.delete_lanvator_sequencer(seq);
+				seq = null;
+			}
+			else { 
+				ReleaseSequencer();
+			}
+		}
+
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}
