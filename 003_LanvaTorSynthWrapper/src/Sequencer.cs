@@ -4,8 +4,8 @@ using System.Runtime.InteropServices;
 namespace LanvaTorSynthWrapper
 {
 	/// <summary>
-	/// Owns a native sequencer. SendNoteOn targets the synth registered most recently through
-	/// AddSynthesizer.
+	/// Owns a native sequencer. PlayEvent, PlayEventAt and SendNoteOn target the synth registered
+	/// most recently through AddSynthesizer.
 	/// </summary>
 	public class Sequencer : IDisposable
 	{
@@ -31,17 +31,19 @@ namespace LanvaTorSynthWrapper
 		public unsafe void AddSynthesizer(Synthesizer synth)
 		{
 			// Registering another synth overwrites the stored id. Before any registration the id
-			// is 0, and SendNoteOn uses that as its destination.
+			// is 0, and the events are sent to that destination.
 			seqSynthId = Module1.lanvator_sequencer_register_avnexsynth(seq, synth.GetSynthObject());
 		}
 
 		public unsafe void PlayEvent(Event ev)
 		{
+			Module1.lanvator_event_set_dest(ev.GetEventObject(), (int)seqSynthId);
 			Module1.lanvator_sequencer_send_now(seq, ev.GetEventObject());
 		}
 
 		public unsafe void PlayEventAt(Event ev, uint time, [MarshalAs(UnmanagedType.U1)] bool absolute)
 		{
+			Module1.lanvator_event_set_dest(ev.GetEventObject(), (int)seqSynthId);
 			Module1.lanvator_sequencer_send_at(seq, ev.GetEventObject(), time, absolute ? 1 : 0);
 		}
 
