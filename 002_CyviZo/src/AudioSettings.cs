@@ -500,7 +500,7 @@ namespace CyviZo
                         currentConfig.Master = result;
                         if (IsPlaying)
                         {
-                            synth.Set_Gain((float)result);
+                            currentConfig.SetGain(synth);
                         }
                     }
                 }

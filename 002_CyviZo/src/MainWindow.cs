@@ -3,7 +3,7 @@ using LanvaTor.Activator;
 using LanvaTor.Configurator;
 using LanvaTor.Messaging;
 using static LanvaTor.Messaging.CommonDialogExtensions;
-using LanvaTor.SoundFont;
+using NAudio.SoundFont;
 using LanvaTor.Update;
 using LanvaTorSynthWrapper;
 using System;
@@ -759,7 +759,7 @@ namespace CyviZo
                 // SelectedSaveDestination untouched, because outputs go beside the sources.
                 if (FileSavingLocation == 1)
                 {
-                    if (folderBrowser.ShowDialog(this) == DialogResult.OK)
+                    if (folderBrowser.ShowDialog(this) == System.Windows.Forms.DialogResult.OK)
                     {
                         SelectedSaveDestination = folderBrowser.SelectedPath;
                     }
