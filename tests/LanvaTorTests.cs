@@ -129,6 +129,12 @@ namespace Tests
 		}
 
 		[Fact]
+		public void SoundFontBankNameReadsAsTheConverterShowsIt()
+		{
+			Assert.NotEmpty(new NAudio.SoundFont.SoundFont(Midi.SoundFont).FileInfo.BankName);
+		}
+
+		[Fact]
 		public void EncoderCancelsWhenTheInputIsNotAudio()
 		{
 			MP3Encoder encoder = new MP3Encoder { InputFile = Midi.Write("notaudio.mid"), OutputFile = Midi.Temp("notaudio.mp3") };
