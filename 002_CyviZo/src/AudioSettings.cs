@@ -311,7 +311,7 @@ namespace CyviZo
                 {
                     if (result > 100) result = 100;
                     else if (result < 0) result = 0;
-                    ctrlDamp.Angle = result / 101.0d * RotationAngle - RotationAngle / 2;
+                    ctrlDamp.Angle = result / 100.0d * RotationAngle - RotationAngle / 2;
                     if (currentConfig.DampFactor != result)
                     {
                         currentConfig.DampFactor = result;
@@ -337,7 +337,7 @@ namespace CyviZo
                 {
                     if (result > 100) result = 100;
                     else if (result < 0) result = 0;
-                    ctrlWidth.Angle = result / 101.0d * RotationAngle - RotationAngle / 2;
+                    ctrlWidth.Angle = result / 100.0d * RotationAngle - RotationAngle / 2;
                     if (currentConfig.Width != result)
                     {
                         currentConfig.Width = result;
@@ -363,7 +363,7 @@ namespace CyviZo
                 {
                     if (result > 100) result = 100;
                     else if (result < 0) result = 0;
-                    ctrlRLevel.Angle = result / 101.0d * RotationAngle - RotationAngle / 2;
+                    ctrlRLevel.Angle = result / 100.0d * RotationAngle - RotationAngle / 2;
                     if (currentConfig.ReverbLevel != result)
                     {
                         currentConfig.ReverbLevel = result;
@@ -389,7 +389,7 @@ namespace CyviZo
                 {
                     if (result > 99) result = 99;
                     else if (result < 0) result = 0;
-                    ctrlStages.Angle = result / 100.0d * RotationAngle - RotationAngle / 2;
+                    ctrlStages.Angle = result / 99.0d * RotationAngle - RotationAngle / 2;
                     if (currentConfig.Stages != result)
                     {
                         currentConfig.Stages = result;
@@ -415,7 +415,7 @@ namespace CyviZo
                 {
                     if (result > 100) result = 100;
                     else if (result < 0) result = 0;
-                    ctrlCLevel.Angle = result / 101.0d * RotationAngle - RotationAngle / 2;
+                    ctrlCLevel.Angle = result / 100.0d * RotationAngle - RotationAngle / 2;
                     if (currentConfig.ChorusLevel != result)
                     {
                         currentConfig.ChorusLevel = result;
@@ -442,7 +442,7 @@ namespace CyviZo
                     // Speed is the only field whose floor is above zero.
                     if (result > 500) result = 500;
                     else if (result < 30) result = 30;
-                    ctrlSpeed.Angle = result / 471.0d * RotationAngle - RotationAngle / 2;
+                    ctrlSpeed.Angle = (result - 30) / 470.0d * RotationAngle - RotationAngle / 2;
                     if (currentConfig.Speed != result)
                     {
                         currentConfig.Speed = result;
@@ -468,7 +468,7 @@ namespace CyviZo
                 {
                     if (result > 210) result = 210;
                     else if (result < 0) result = 0;
-                    ctrlDepth.Angle = result / 211.0d * RotationAngle - RotationAngle / 2;
+                    ctrlDepth.Angle = result / 210.0d * RotationAngle - RotationAngle / 2;
                     if (currentConfig.Depth != result)
                     {
                         currentConfig.Depth = result;
@@ -494,7 +494,7 @@ namespace CyviZo
                 {
                     if (result > 300) result = 300;
                     else if (result < 0) result = 0;
-                    ctrlMaster.Angle = result / 301.0d * RotationAngle - RotationAngle / 2;
+                    ctrlMaster.Angle = result / 300.0d * RotationAngle - RotationAngle / 2;
                     if (currentConfig.Master != result)
                     {
                         currentConfig.Master = result;
