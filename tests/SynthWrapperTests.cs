@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -91,6 +92,15 @@ namespace Tests
 				synth.NoteOff(0, 60);
 				synth.NoteOn(0, 62, 100);
 				synth.AllNotesOff(0);
+
+				// Each call's native buffer is freed: 400 calls of 256 KB leave no 100 MB behind.
+				Process self = Process.GetCurrentProcess();
+				long before = self.WorkingSet64;
+				for (int i = 0; i < 400; i++)
+					synth.FillBuffer(65536);
+				GC.Collect();
+				self.Refresh();
+				Assert.True(self.WorkingSet64 - before < 50L << 20);
 			}
 		}
 

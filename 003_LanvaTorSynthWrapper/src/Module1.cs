@@ -195,6 +195,11 @@ namespace LanvaTorSynthWrapper
 			return (void*)Marshal.AllocHGlobal((int)size);
 		}
 
+		public static void free(void* ptr)
+		{
+			Marshal.FreeHGlobal((IntPtr)ptr);
+		}
+
 		/// <summary>FluidSynth 2.3 hands the default out through a parameter.</summary>
 		public static sbyte* lanvator_settings_getstr_default(_lanvator_hashtable_t* settings, sbyte* name)
 		{

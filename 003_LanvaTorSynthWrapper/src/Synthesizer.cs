@@ -239,6 +239,7 @@ namespace LanvaTorSynthWrapper
 			int num2 = length * 2;
 			array = new short[num2];
 			Marshal.Copy(new IntPtr((void*)ptr), array, 0, num2);
+			Module1.free(ptr);
 			return array;
 		}
 
