@@ -35,6 +35,12 @@ namespace LanvaTor
 		public bool ReverbEnabled = true;
 		public bool ChorusEnabled = true;
 
+		/// <summary>A copy of its own, so that editing one file's values leaves the others alone.</summary>
+		public SynthesizerAudioConfiguration Clone()
+		{
+			return (SynthesizerAudioConfiguration)MemberwiseClone();
+		}
+
 		public void SetGain(Synthesizer synth)
 		{
 			synth.Set_Gain(Master / 100f);

@@ -783,11 +783,12 @@ namespace CyviZo
 
         private void btnApplyToAll_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            // Every slot, including the selected file's, receives currentConfig. The list object
-            // is shared with the main window, so the main window sees the change.
+            // Every other slot receives its own copy of currentConfig, and the selected file keeps
+            // currentConfig itself. The list object is shared with the main window, so the main
+            // window sees the change.
             for( int i=0; i<lsConfigs.Count; i++)
             {
-                lsConfigs[i] = currentConfig;
+                if (i != cbFiles.SelectedIndex) lsConfigs[i] = currentConfig.Clone();
             }
         }
 

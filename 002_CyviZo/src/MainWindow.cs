@@ -339,8 +339,10 @@ namespace CyviZo
             {
                 if (IsReady)
                 {
-                    // This ends the endless blink started when the window became ready.
-                    daBlink.RepeatBehavior = new RepeatBehavior(0);
+                    // This ends the endless blink started when the window became ready and hides
+                    // the indicator again.
+                    imgConvertIndicator.BeginAnimation(Window.OpacityProperty, null);
+                    imgConvertIndicator.Visibility = Visibility.Hidden;
 
                     DoubleAnimation daGrowLine = new DoubleAnimation(540, 0, new Duration(TimeSpan.FromSeconds(1)));
                     gridBlueGlowLine.BeginAnimation(Grid.WidthProperty, daGrowLine);
@@ -1019,9 +1021,10 @@ namespace CyviZo
                     // FlashWindowEx requires cbSize to hold the structure size.
                     fInfo.cbSize = Convert.ToUInt32(Marshal.SizeOf(typeof(FLASHWINFO)));
                     fInfo.hwnd = (new WindowInteropHelper(this)).Handle;
-                    // FLASHW_ALL flashes both the caption and the taskbar button. A timeout of 0
-                    // uses the default flash rate.
-                    fInfo.dwFlags = ((int)FLASHWINFOFLAGS.FLASHW_ALL);
+                    // FLASHW_ALL flashes both the caption and the taskbar button, and
+                    // FLASHW_TIMERNOFG keeps them flashing until the window comes to the
+                    // foreground. A timeout of 0 uses the default flash rate.
+                    fInfo.dwFlags = ((int)(FLASHWINFOFLAGS.FLASHW_ALL | FLASHWINFOFLAGS.FLASHW_TIMERNOFG));
                     fInfo.dwTimeout = 0;
 
                     FlashWindowEx(ref fInfo);
@@ -1147,9 +1150,9 @@ namespace CyviZo
                 ConversionFileName = (new FileInfo("" + lbFiles.Items[CurrentFile])).Name;
                 ConversionSuccess = true;
 
-                // There is one auto-reset event per file. Done or Canceled sets it, and the worker
-                // blocks on it at the encode stage, so the next file starts only after this file's
-                // encoder has finished.
+                // There is one auto-reset event per file, disposed when the file is done. Done or
+                // Canceled sets it, and the worker blocks on it at the encode stage, so the next
+                // file starts only after this file's encoder has finished.
                 EventWaitHandle SecondStageWait = new EventWaitHandle(false, EventResetMode.AutoReset);
                 FileName = "";
                 try
@@ -1206,7 +1209,7 @@ namespace CyviZo
                     {
                         // For encoded formats the synthesizer renders to a temporary WAV first.
                         // That file becomes the encoder's input and is deleted after encoding.
-                        FileName = System.IO.Path.GetTempFileName() + "." + LosslessExtension;
+                        FileName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName() + "." + LosslessExtension);
 
                         encoder.Progress += new LanvaTor.MediaEncoder.EncoderBase.ProgressEventHandler((LanvaTor.MediaEncoder.EncoderProgress progress) =>
                             {
@@ -1253,6 +1256,7 @@ namespace CyviZo
                         }
                         else
                         {
+                            SecondStageWait.Dispose();
                             CurrentFile++;
                             continue;
                         }
@@ -1273,6 +1277,7 @@ namespace CyviZo
                         }
                         else
                         {
+                            SecondStageWait.Dispose();
                             CurrentFile++;
                             continue;
                         }
@@ -1368,6 +1373,7 @@ namespace CyviZo
                 else
                     FailedFiles.Add(FileInput);
 
+                SecondStageWait.Dispose();
                 CurrentFile++;
 
             }

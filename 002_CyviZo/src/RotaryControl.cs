@@ -530,6 +530,16 @@ namespace CyviZo
 				}
 			}
 		}
+		protected override void OnLostMouseCapture(MouseEventArgs e)
+		{
+			base.OnLostMouseCapture(e);
+			// A drag that loses its capture without a button-up ends as a released one, so the
+			// Rendering handler still detaches.
+			if (_rotationState != RotationState.MouseUpAnimatingToSnapAngle)
+			{
+				BeginAnimation(_snapTheta, RotationState.MouseUpAnimatingToSnapAngle);
+			}
+		}
 		#endregion
 
 		#region Spring Stuffs
@@ -675,7 +685,9 @@ namespace CyviZo
 					double angularAccerlation = -SnapSpringStrength * delta
 						- SnapSpringDamping * angularVelocity;
 					angularVelocity += angularAccerlation * deltaTime;
-					Angle += angularVelocity * deltaTime + .5f * angularAccerlation * deltaTime * deltaTime;
+					// Folded into [0, 360), so a knob turned past a full turn is back at 0 and
+					// DeltaBetween gets angles within one turn.
+					Angle = ((Angle + angularVelocity * deltaTime + .5f * angularAccerlation * deltaTime * deltaTime) % 360 + 360) % 360;
 					// Settles at 0.01 degrees per second. During a drag the handler stays
 					// attached, so the next move can restart an animation.
 					if (Math.Abs(angularVelocity) < .01f)
@@ -687,6 +699,17 @@ namespace CyviZo
 						_rotationState = RotationState.SnappedToSnapAngle;
 						stopwatch = null;
 					}
+				}
+			}
+			else if (_rotationState != RotationState.SnappedToSnapAngle)
+			{
+				// Unanimated, the knob jumps straight to its target; a released knob detaches the
+				// handler at once.
+				Angle = _desiredTheta;
+				if (_rotationState == RotationState.MouseUpAnimatingToSnapAngle)
+				{
+					CompositionTarget.Rendering -= CompositionTarget_Rendering;
+					_rotationState = RotationState.SnappedToSnapAngle;
 				}
 			}
 		}
