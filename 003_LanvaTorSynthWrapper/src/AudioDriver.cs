@@ -13,7 +13,7 @@ namespace LanvaTorSynthWrapper
 		public unsafe AudioDriver(Settings settings, Synthesizer synth)
 		{
 			_lanvator_hashtable_t* settingsObj = settings.settings;
-			driver = Module1.new_lanvator_audio_driver(settingsObj, synth.GetSynthObject());
+			driver = NativeMethods.new_lanvator_audio_driver(settingsObj, synth.GetSynthObject());
 		}
 
 		~AudioDriver()
@@ -23,7 +23,7 @@ namespace LanvaTorSynthWrapper
 
 		unsafe void ReleaseDriver()
 		{
-			Module1.delete_lanvator_audio_driver(driver);
+			NativeMethods.delete_lanvator_audio_driver(driver);
 			driver = null;
 		}
 
@@ -32,7 +32,7 @@ namespace LanvaTorSynthWrapper
 		{
 			if (disposing)
 			{
-				Module1.delete_lanvator_audio_driver(driver);
+				NativeMethods.delete_lanvator_audio_driver(driver);
 				driver = null;
 			}
 			else { 

@@ -15,7 +15,7 @@ namespace LanvaTorSynthWrapper
 		public unsafe FileRenderer(Synthesizer synth)
 		{
 			this.synth = synth;
-			renderer = Module1.new_lanvator_file_renderer(synth.GetSynthObject());
+			renderer = NativeMethods.new_lanvator_file_renderer(synth.GetSynthObject());
 		}
 
 		~FileRenderer()
@@ -25,13 +25,13 @@ namespace LanvaTorSynthWrapper
 
 		unsafe void ReleaseRenderer()
 		{
-			Module1.delete_lanvator_file_renderer(renderer);
+			NativeMethods.delete_lanvator_file_renderer(renderer);
 			renderer = null;
 		}
 
 		public unsafe int ProcessBlock()
 		{
-			return Module1.lanvator_file_renderer_process_block(renderer);
+			return NativeMethods.lanvator_file_renderer_process_block(renderer);
 		}
 
 		/// <summary>
@@ -52,14 +52,14 @@ namespace LanvaTorSynthWrapper
 		public unsafe void Render()
 		{
 			Player player = this.player;
-			if (Module1.lanvator_player_get_status(player.player) == 1)
+			if (NativeMethods.lanvator_player_get_status(player.player) == 1)
 			{
 				// Stops when a block call returns nonzero or when the player no longer reports
 				// status 1.
-				while (Module1.lanvator_file_renderer_process_block(renderer) == 0)
+				while (NativeMethods.lanvator_file_renderer_process_block(renderer) == 0)
 				{
 					player = this.player;
-					if (Module1.lanvator_player_get_status(player.player) != 1)
+					if (NativeMethods.lanvator_player_get_status(player.player) != 1)
 						break;
 				}
 			}
@@ -70,7 +70,7 @@ namespace LanvaTorSynthWrapper
 		{
 			if (disposing)
 			{
-				Module1.delete_lanvator_file_renderer(renderer);
+				NativeMethods.delete_lanvator_file_renderer(renderer);
 				renderer = null;
 			}
 			else { 

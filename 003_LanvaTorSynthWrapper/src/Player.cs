@@ -13,10 +13,10 @@ namespace LanvaTorSynthWrapper
 		{
 			// The native player exists before the file check. If the check throws, the
 			// constructor's caller never gets the object, and only the finalizer frees the player.
-			player = Module1.new_lanvator_player(synth.GetSynthObject());
-			if (Module1.lanvator_is_midifile(InteropHelper.StringToChar(filename)) != 1)
+			player = NativeMethods.new_lanvator_player(synth.GetSynthObject());
+			if (NativeMethods.lanvator_is_midifile(InteropHelper.StringToChar(filename)) != 1)
 				throw new Exception("Not a valid MIDI file.");
-			Module1.lanvator_player_add(player, InteropHelper.StringToChar(filename));
+			NativeMethods.lanvator_player_add(player, InteropHelper.StringToChar(filename));
 		}
 
 		~Player()
@@ -26,38 +26,38 @@ namespace LanvaTorSynthWrapper
 
 		unsafe void ReleasePlayer()
 		{
-			Module1.delete_lanvator_player(player);
+			NativeMethods.delete_lanvator_player(player);
 			player = null;
 		}
 
 		public unsafe int Status()
 		{
-			return Module1.lanvator_player_get_status(player);
+			return NativeMethods.lanvator_player_get_status(player);
 		}
 
 		public unsafe int CurrentTick()
 		{
-			return Module1.lanvator_player_get_current_ticks(player);
+			return NativeMethods.lanvator_player_get_current_ticks(player);
 		}
 
 		public unsafe int TotalTicks()
 		{
-			return Module1.lanvator_player_get_total_ticks(player);
+			return NativeMethods.lanvator_player_get_total_ticks(player);
 		}
 
 		public unsafe double DeltaTime()
 		{
-			return Module1.lanvator_player_get_delta_time(player);
+			return NativeMethods.lanvator_player_get_delta_time(player);
 		}
 
 		public unsafe void Play()
 		{
-			Module1.lanvator_player_play(player);
+			NativeMethods.lanvator_player_play(player);
 		}
 
 		public unsafe void Stop()
 		{
-			Module1.lanvator_player_stop(player);
+			NativeMethods.lanvator_player_stop(player);
 		}
 
 		/// <summary>
@@ -67,7 +67,7 @@ namespace LanvaTorSynthWrapper
 		{
 			set
 			{
-				Module1.lanvator_player_set_midi_tempo(player, value);
+				NativeMethods.lanvator_player_set_midi_tempo(player, value);
 			}
 		}
 
@@ -76,7 +76,7 @@ namespace LanvaTorSynthWrapper
 		{
 			if (disposing)
 			{
-				Module1.delete_lanvator_player(player);
+				NativeMethods.delete_lanvator_player(player);
 				player = null;
 			}
 			else { 

@@ -14,7 +14,7 @@ namespace LanvaTorSynthWrapper
 
 		public unsafe Sequencer()
 		{
-			seq = Module1.new_lanvator_sequencer();
+			seq = NativeMethods.new_lanvator_sequencer();
 		}
 
 		~Sequencer()
@@ -24,7 +24,7 @@ namespace LanvaTorSynthWrapper
 
 		unsafe void ReleaseSequencer()
 		{
-			Module1.delete_lanvator_sequencer(seq);
+			NativeMethods.delete_lanvator_sequencer(seq);
 			seq = null;
 		}
 
@@ -32,34 +32,34 @@ namespace LanvaTorSynthWrapper
 		{
 			// Registering another synth overwrites the stored id. Before any registration the id
 			// is 0, and the events are sent to that destination.
-			seqSynthId = Module1.lanvator_sequencer_register_avnexsynth(seq, synth.GetSynthObject());
+			seqSynthId = NativeMethods.lanvator_sequencer_register_avnexsynth(seq, synth.GetSynthObject());
 		}
 
 		public unsafe void PlayEvent(Event ev)
 		{
-			Module1.lanvator_event_set_dest(ev.GetEventObject(), (int)seqSynthId);
-			Module1.lanvator_sequencer_send_now(seq, ev.GetEventObject());
+			NativeMethods.lanvator_event_set_dest(ev.GetEventObject(), (int)seqSynthId);
+			NativeMethods.lanvator_sequencer_send_now(seq, ev.GetEventObject());
 		}
 
 		public unsafe void PlayEventAt(Event ev, uint time, [MarshalAs(UnmanagedType.U1)] bool absolute)
 		{
-			Module1.lanvator_event_set_dest(ev.GetEventObject(), (int)seqSynthId);
-			Module1.lanvator_sequencer_send_at(seq, ev.GetEventObject(), time, absolute ? 1 : 0);
+			NativeMethods.lanvator_event_set_dest(ev.GetEventObject(), (int)seqSynthId);
+			NativeMethods.lanvator_sequencer_send_at(seq, ev.GetEventObject(), time, absolute ? 1 : 0);
 		}
 
 		public unsafe uint GetCurrentTick()
 		{
-			return Module1.lanvator_sequencer_get_tick(seq);
+			return NativeMethods.lanvator_sequencer_get_tick(seq);
 		}
 
 		public unsafe double GetTickScale()
 		{
-			return Module1.lanvator_sequencer_get_time_scale(seq);
+			return NativeMethods.lanvator_sequencer_get_time_scale(seq);
 		}
 
 		public unsafe void SetTickScale(double tps)
 		{
-			Module1.lanvator_sequencer_set_time_scale(seq, tps);
+			NativeMethods.lanvator_sequencer_set_time_scale(seq, tps);
 		}
 
 		/// <summary>
@@ -68,12 +68,12 @@ namespace LanvaTorSynthWrapper
 		/// </summary>
 		public unsafe void SendNoteOn(int chan, short key, uint time)
 		{
-			_lanvator_event_t* ev = Module1.new_lanvator_event();
-			Module1.lanvator_event_set_source(ev, -1);
-			Module1.lanvator_event_set_dest(ev, (int)seqSynthId);
-			Module1.lanvator_event_noteon(ev, chan, key, 127);
-			Module1.lanvator_sequencer_send_at(seq, ev, time, 1);
-			Module1.delete_lanvator_event(ev);
+			_lanvator_event_t* ev = NativeMethods.new_lanvator_event();
+			NativeMethods.lanvator_event_set_source(ev, -1);
+			NativeMethods.lanvator_event_set_dest(ev, (int)seqSynthId);
+			NativeMethods.lanvator_event_noteon(ev, chan, key, 127);
+			NativeMethods.lanvator_sequencer_send_at(seq, ev, time, 1);
+			NativeMethods.delete_lanvator_event(ev);
 		}
 
 		[System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
@@ -81,7 +81,7 @@ namespace LanvaTorSynthWrapper
 		{
 			if (disposing)
 			{
-				Module1.delete_lanvator_sequencer(seq);
+				NativeMethods.delete_lanvator_sequencer(seq);
 				seq = null;
 			}
 			else { 

@@ -11,17 +11,17 @@ namespace LanvaTorSynthWrapper
 		public unsafe _lanvator_hashtable_t* settings;
 		public unsafe void SetInt(string settingName, int settingValue)
 		{
-			Module1.lanvator_settings_setint(settings, InteropHelper.StringToChar(settingName), settingValue);
+			NativeMethods.lanvator_settings_setint(settings, InteropHelper.StringToChar(settingName), settingValue);
 		}
 
 		public unsafe void SetStr(string settingName, string settingValue)
 		{
-			Module1.lanvator_settings_setstr(settings, InteropHelper.StringToChar(settingName), InteropHelper.StringToChar(settingValue));
+			NativeMethods.lanvator_settings_setstr(settings, InteropHelper.StringToChar(settingName), InteropHelper.StringToChar(settingValue));
 		}
 
 		public unsafe void SetNum(string settingName, double settingValue)
 		{
-			Module1.lanvator_settings_setnum(settings, InteropHelper.StringToChar(settingName), settingValue);
+			NativeMethods.lanvator_settings_setnum(settings, InteropHelper.StringToChar(settingName), settingValue);
 		}
 
 		/// <summary>
@@ -30,12 +30,12 @@ namespace LanvaTorSynthWrapper
 		/// </summary>
 		public unsafe string GetStrDefault(string settingName)
 		{
-			return new string(Module1.lanvator_settings_getstr_default(settings, InteropHelper.StringToChar(settingName)));
+			return new string(NativeMethods.lanvator_settings_getstr_default(settings, InteropHelper.StringToChar(settingName)));
 		}
 
 		public unsafe Settings()
 		{
-			settings = Module1.new_lanvator_settings();
+			settings = NativeMethods.new_lanvator_settings();
 		}
 
 		~Settings()
@@ -45,7 +45,7 @@ namespace LanvaTorSynthWrapper
 
 		unsafe void ReleaseSettings()
 		{
-			Module1.delete_lanvator_settings(settings);
+			NativeMethods.delete_lanvator_settings(settings);
 			settings = null;
 		}
 
@@ -54,7 +54,7 @@ namespace LanvaTorSynthWrapper
 			set
 			{
 				string settingName = "synth.gain";
-				Module1.lanvator_settings_setnum(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.lanvator_settings_setnum(settings, InteropHelper.StringToChar(settingName), value);
 			}
 		}
 
@@ -63,7 +63,7 @@ namespace LanvaTorSynthWrapper
 			set
 			{
 				string settingName = "synth.sample-rate";
-				Module1.lanvator_settings_setnum(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.lanvator_settings_setnum(settings, InteropHelper.StringToChar(settingName), value);
 			}
 		}
 
@@ -72,7 +72,7 @@ namespace LanvaTorSynthWrapper
 			set
 			{
 				string settingName = "synth.polyphony";
-				Module1.lanvator_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.lanvator_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
 			}
 		}
 
@@ -81,7 +81,7 @@ namespace LanvaTorSynthWrapper
 			set
 			{
 				string settingName = "synth.midi-channels";
-				Module1.lanvator_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.lanvator_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
 			}
 		}
 
@@ -90,7 +90,7 @@ namespace LanvaTorSynthWrapper
 			set
 			{
 				string settingName = "synth.audio-groups";
-				Module1.lanvator_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.lanvator_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
 			}
 		}
 
@@ -99,7 +99,7 @@ namespace LanvaTorSynthWrapper
 			set
 			{
 				string settingName = "synth.audio-channels";
-				Module1.lanvator_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.lanvator_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
 			}
 		}
 
@@ -108,7 +108,7 @@ namespace LanvaTorSynthWrapper
 			set
 			{
 				string settingName = "synth.effects-channels";
-				Module1.lanvator_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.lanvator_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
 			}
 		}
 
@@ -117,7 +117,7 @@ namespace LanvaTorSynthWrapper
 			set
 			{
 				string settingName = "audio.driver";
-				Module1.lanvator_settings_setstr(settings, InteropHelper.StringToChar(settingName), InteropHelper.StringToChar(value));
+				NativeMethods.lanvator_settings_setstr(settings, InteropHelper.StringToChar(settingName), InteropHelper.StringToChar(value));
 			}
 		}
 
@@ -126,7 +126,7 @@ namespace LanvaTorSynthWrapper
 			set
 			{
 				string settingName = "audio.periods";
-				Module1.lanvator_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.lanvator_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
 			}
 		}
 
@@ -135,7 +135,7 @@ namespace LanvaTorSynthWrapper
 			set
 			{
 				string settingName = "audio.period-size";
-				Module1.lanvator_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.lanvator_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
 			}
 		}
 
@@ -144,7 +144,7 @@ namespace LanvaTorSynthWrapper
 			set
 			{
 				string settingName = "audio.sample-format";
-				Module1.lanvator_settings_setstr(settings, InteropHelper.StringToChar(settingName), InteropHelper.StringToChar(value));
+				NativeMethods.lanvator_settings_setstr(settings, InteropHelper.StringToChar(settingName), InteropHelper.StringToChar(value));
 			}
 		}
 
@@ -166,7 +166,7 @@ namespace LanvaTorSynthWrapper
 		{
 			if (disposing)
 			{
-				Module1.delete_lanvator_settings(settings);
+				NativeMethods.delete_lanvator_settings(settings);
 				settings = null;
 			}
 			else { 

@@ -14,7 +14,7 @@ namespace LanvaTorSynthWrapper
 		public unsafe Synthesizer(Settings settings)
 		{
 			_lanvator_hashtable_t* settingsObj = settings.settings;
-			synth = Module1.new_lanvator_synth(settingsObj);
+			synth = NativeMethods.new_lanvator_synth(settingsObj);
 			this.settingsObj = settings;
 		}
 
@@ -25,113 +25,113 @@ namespace LanvaTorSynthWrapper
 
 		unsafe void ReleaseSynth()
 		{
-			Module1.delete_lanvator_synth(synth);
+			NativeMethods.delete_lanvator_synth(synth);
 			synth = null;
 		}
 
 		public unsafe float Get_Gain()
 		{
-			return Module1.lanvator_synth_get_gain(synth);
+			return NativeMethods.lanvator_synth_get_gain(synth);
 		}
 
 		public unsafe void Set_Gain(float gain)
 		{
-			Module1.lanvator_synth_set_gain(synth, gain);
+			NativeMethods.lanvator_synth_set_gain(synth, gain);
 		}
 
 		public unsafe int Get_Chorus_Stages()
 		{
-			return Module1.lanvator_synth_get_chorus_nr(synth);
+			return NativeMethods.lanvator_synth_get_chorus_nr(synth);
 		}
 
 		public unsafe void AllNotesOff(int channel)
 		{
-			Module1.lanvator_synth_all_notes_off(synth, channel);
+			NativeMethods.lanvator_synth_all_notes_off(synth, channel);
 		}
 
 		public unsafe double Get_Chorus_Level()
 		{
-			return Module1.lanvator_synth_get_chorus_level(synth);
+			return NativeMethods.lanvator_synth_get_chorus_level(synth);
 		}
 
 		public unsafe double Get_Chorus_Speed()
 		{
-			return Module1.lanvator_synth_get_chorus_speed_Hz(synth);
+			return NativeMethods.lanvator_synth_get_chorus_speed_Hz(synth);
 		}
 
 		public unsafe double Get_Chorus_Depth()
 		{
-			return Module1.lanvator_synth_get_chorus_depth_ms(synth);
+			return NativeMethods.lanvator_synth_get_chorus_depth_ms(synth);
 		}
 
 		public unsafe int Get_Chorus_Type()
 		{
-			return Module1.lanvator_synth_get_chorus_type(synth);
+			return NativeMethods.lanvator_synth_get_chorus_type(synth);
 		}
 
 		public unsafe double Get_Reverb_Roomsize()
 		{
-			return Module1.lanvator_synth_get_reverb_roomsize(synth);
+			return NativeMethods.lanvator_synth_get_reverb_roomsize(synth);
 		}
 
 		public unsafe double Get_Reverb_Damp()
 		{
-			return Module1.lanvator_synth_get_reverb_damp(synth);
+			return NativeMethods.lanvator_synth_get_reverb_damp(synth);
 		}
 
 		public unsafe double Get_Reverb_Level()
 		{
-			return Module1.lanvator_synth_get_reverb_level(synth);
+			return NativeMethods.lanvator_synth_get_reverb_level(synth);
 		}
 
 		public unsafe double Get_Reverb_Width()
 		{
-			return Module1.lanvator_synth_get_reverb_width(synth);
+			return NativeMethods.lanvator_synth_get_reverb_width(synth);
 		}
 
 		public unsafe void Chorus(int ChorusStages, double Level, double SpeedHz, double DepthMs, int Type)
 		{
-			Module1.lanvator_synth_set_chorus(synth, ChorusStages, Level, SpeedHz, DepthMs, Type);
+			NativeMethods.lanvator_synth_set_chorus(synth, ChorusStages, Level, SpeedHz, DepthMs, Type);
 		}
 
 		public unsafe void Chorus([MarshalAs(UnmanagedType.U1)] bool enabled)
 		{
 			if (enabled)
 			{
-				Module1.lanvator_synth_set_chorus_on(synth, 1);
+				NativeMethods.lanvator_synth_set_chorus_on(synth, 1);
 				return;
 			}
-			Module1.lanvator_synth_set_chorus_on(synth, 0);
+			NativeMethods.lanvator_synth_set_chorus_on(synth, 0);
 		}
 
 		public unsafe void Reverb(double RoomSize, double Damping, double Width, double Level)
 		{
-			Module1.lanvator_synth_set_reverb(synth, RoomSize, Damping, Width, Level);
+			NativeMethods.lanvator_synth_set_reverb(synth, RoomSize, Damping, Width, Level);
 		}
 
 		public unsafe void Reverb([MarshalAs(UnmanagedType.U1)] bool enabled)
 		{
 			if (enabled)
 			{
-				Module1.lanvator_synth_set_reverb_on(synth, 1);
+				NativeMethods.lanvator_synth_set_reverb_on(synth, 1);
 				return;
 			}
-			Module1.lanvator_synth_set_reverb_on(synth, 0);
+			NativeMethods.lanvator_synth_set_reverb_on(synth, 0);
 		}
 
 		public unsafe void ChannelPressure(int channel, int value)
 		{
-			Module1.lanvator_synth_channel_pressure(synth, channel, value);
+			NativeMethods.lanvator_synth_channel_pressure(synth, channel, value);
 		}
 
 		public unsafe void NoteOn(int channel, short pitch, short velocity)
 		{
-			Module1.lanvator_synth_noteon(synth, channel, pitch, velocity);
+			NativeMethods.lanvator_synth_noteon(synth, channel, pitch, velocity);
 		}
 
 		public unsafe void NoteOff(int channel, short pitch)
 		{
-			Module1.lanvator_synth_noteoff(synth, channel, pitch);
+			NativeMethods.lanvator_synth_noteoff(synth, channel, pitch);
 		}
 
 		/// <summary>
@@ -140,22 +140,22 @@ namespace LanvaTorSynthWrapper
 		/// </summary>
 		public unsafe void ProgChange(int channel, int prog, int bank, int id)
 		{
-			Module1.lanvator_synth_program_select(synth, channel, (uint)id, (uint)bank, (uint)prog);
+			NativeMethods.lanvator_synth_program_select(synth, channel, (uint)id, (uint)bank, (uint)prog);
 		}
 
 		public unsafe void ProgChange(int channel, int prog)
 		{
-			Module1.lanvator_synth_program_change(synth, channel, prog);
+			NativeMethods.lanvator_synth_program_change(synth, channel, prog);
 		}
 
 		public unsafe void ControllerChange(int channel, int controller, int value)
 		{
-			Module1.lanvator_synth_cc(synth, channel, controller, value);
+			NativeMethods.lanvator_synth_cc(synth, channel, controller, value);
 		}
 
 		public unsafe void PitchBend(int channel, short value)
 		{
-			Module1.lanvator_synth_pitch_bend(synth, channel, value);
+			NativeMethods.lanvator_synth_pitch_bend(synth, channel, value);
 		}
 
 		/// <summary>
@@ -164,12 +164,12 @@ namespace LanvaTorSynthWrapper
 		/// </summary>
 		public unsafe void PitchWheel(int channel, int value)
 		{
-			Module1.lanvator_synth_pitch_wheel_sens(synth, channel, value);
+			NativeMethods.lanvator_synth_pitch_wheel_sens(synth, channel, value);
 		}
 
 		public unsafe void BankSelect(int channel, uint bank)
 		{
-			Module1.lanvator_synth_bank_select(synth, channel, bank);
+			NativeMethods.lanvator_synth_bank_select(synth, channel, bank);
 		}
 
 		/// <summary>
@@ -179,9 +179,9 @@ namespace LanvaTorSynthWrapper
 		/// </summary>
 		public unsafe int SFontLoad(string path)
 		{
-			if (Module1.lanvator_is_soundfont(InteropHelper.StringToChar(path)) != 1)
+			if (NativeMethods.lanvator_is_soundfont(InteropHelper.StringToChar(path)) != 1)
 				throw new Exception("Not a valid soundfont filename.");
-			int num = Module1.lanvator_synth_sfload(synth, InteropHelper.StringToChar(path), 1);
+			int num = NativeMethods.lanvator_synth_sfload(synth, InteropHelper.StringToChar(path), 1);
 			if (num == -1)
 				throw new Exception("Error loading file.");
 			return num;
@@ -189,19 +189,19 @@ namespace LanvaTorSynthWrapper
 
 		public unsafe void SFontUnload(uint id, [MarshalAs(UnmanagedType.U1)] bool reset)
 		{
-			Module1.lanvator_synth_sfunload(synth, id, reset ? 1 : 0);
+			NativeMethods.lanvator_synth_sfunload(synth, id, reset ? 1 : 0);
 		}
 
 		public unsafe void SelectSoundFont(int channel, int id)
 		{
-			Module1.lanvator_synth_sfont_select(synth, channel, (uint)id);
+			NativeMethods.lanvator_synth_sfont_select(synth, channel, (uint)id);
 		}
 
 		public unsafe int SoundFontCount
 		{
 			get
 			{
-				return Module1.lanvator_synth_sfcount(synth);
+				return NativeMethods.lanvator_synth_sfcount(synth);
 			}
 		}
 
@@ -217,12 +217,12 @@ namespace LanvaTorSynthWrapper
 
 		public unsafe double GetCPULoad()
 		{
-			return Module1.lanvator_synth_get_cpu_load(synth);
+			return NativeMethods.lanvator_synth_get_cpu_load(synth);
 		}
 
 		public unsafe void Reset()
 		{
-			Module1.lanvator_synth_system_reset(synth);
+			NativeMethods.lanvator_synth_system_reset(synth);
 		}
 
 		/// <summary>
@@ -233,13 +233,13 @@ namespace LanvaTorSynthWrapper
 		public unsafe short[] FillBuffer(int length)
 		{
 			int num = length << 2;
-			sbyte* ptr = (sbyte*)Module1.malloc((uint)num);
-			Module1.lanvator_synth_write_s16(synth, length, (void*)ptr, 0, 2, (void*)ptr, 1, 2);
+			sbyte* ptr = (sbyte*)NativeMethods.malloc((uint)num);
+			NativeMethods.lanvator_synth_write_s16(synth, length, (void*)ptr, 0, 2, (void*)ptr, 1, 2);
 			short[] array;
 			int num2 = length * 2;
 			array = new short[num2];
 			Marshal.Copy(new IntPtr((void*)ptr), array, 0, num2);
-			Module1.free(ptr);
+			NativeMethods.free(ptr);
 			return array;
 		}
 
@@ -248,7 +248,7 @@ namespace LanvaTorSynthWrapper
 		{
 			int num;
 			// Only a native result of exactly 1 counts as a soundfont.
-			if (Module1.lanvator_is_soundfont(InteropHelper.StringToChar(filename)) == 1)
+			if (NativeMethods.lanvator_is_soundfont(InteropHelper.StringToChar(filename)) == 1)
 			{
 				num = 1;
 			}
@@ -264,7 +264,7 @@ namespace LanvaTorSynthWrapper
 		{
 			if (disposing)
 			{
-				Module1.delete_lanvator_synth(synth);
+				NativeMethods.delete_lanvator_synth(synth);
 				synth = null;
 			}
 			else { 

@@ -18,7 +18,7 @@ namespace LanvaTorSynthWrapper
 	/// The native synthesizer's calls, bound to FluidSynth 2.3 (lanvator_X is fluid_X). The few
 	/// calls that FluidSynth names or shapes otherwise are adapted at the bottom.
 	/// </summary>
-	public static unsafe class Module1
+	public static unsafe class NativeMethods
 	{
 		const string Lib = "libfluidsynth.so.3";
 
