@@ -9,11 +9,11 @@ namespace LanvaTorSynthWrapper
 	/// </summary>
 	public class AudioDriver : IDisposable
 	{
-		unsafe _lanvator_audio_driver_t* driver;
+		unsafe _fluid_audio_driver_t* driver;
 		public unsafe AudioDriver(Settings settings, Synthesizer synth)
 		{
-			_lanvator_hashtable_t* settingsObj = settings.settings;
-			driver = NativeMethods.new_lanvator_audio_driver(settingsObj, synth.GetSynthObject());
+			_fluid_hashtable_t* settingsObj = settings.settings;
+			driver = NativeMethods.new_fluid_audio_driver(settingsObj, synth.GetSynthObject());
 		}
 
 		~AudioDriver()
@@ -23,7 +23,7 @@ namespace LanvaTorSynthWrapper
 
 		unsafe void ReleaseDriver()
 		{
-			NativeMethods.delete_lanvator_audio_driver(driver);
+			NativeMethods.delete_fluid_audio_driver(driver);
 			driver = null;
 		}
 
@@ -32,7 +32,7 @@ namespace LanvaTorSynthWrapper
 		{
 			if (disposing)
 			{
-				NativeMethods.delete_lanvator_audio_driver(driver);
+				NativeMethods.delete_fluid_audio_driver(driver);
 				driver = null;
 			}
 			else { 

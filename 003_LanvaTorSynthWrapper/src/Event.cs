@@ -9,8 +9,8 @@ namespace LanvaTorSynthWrapper
 	/// </summary>
 	public class Event : IDisposable
 	{
-		private unsafe _lanvator_event_t* ev;
-		private unsafe Event(_lanvator_event_t* e)
+		private unsafe _fluid_event_t* ev;
+		private unsafe Event(_fluid_event_t* e)
 		{
 			ev = e;
 		}
@@ -22,7 +22,7 @@ namespace LanvaTorSynthWrapper
 
 		unsafe void ReleaseEvent()
 		{
-			NativeMethods.delete_lanvator_event(ev);
+			NativeMethods.delete_fluid_event(ev);
 			ev = null;
 		}
 
@@ -32,57 +32,57 @@ namespace LanvaTorSynthWrapper
 		/// </summary>
 		public static unsafe Event Note(int channel, short pitch, short velocity, int duration)
 		{
-			_lanvator_event_t* ev = NativeMethods.new_lanvator_event();
-			NativeMethods.lanvator_event_note(ev, channel, pitch, velocity, (uint)duration);
+			_fluid_event_t* ev = NativeMethods.new_fluid_event();
+			NativeMethods.fluid_event_note(ev, channel, pitch, velocity, (uint)duration);
 			return new Event(ev);
 		}
 
 		public static unsafe Event NoteOn(int channel, short pitch, short velocity)
 		{
-			_lanvator_event_t* ev = NativeMethods.new_lanvator_event();
-			NativeMethods.lanvator_event_noteon(ev, channel, pitch, velocity);
+			_fluid_event_t* ev = NativeMethods.new_fluid_event();
+			NativeMethods.fluid_event_noteon(ev, channel, pitch, velocity);
 			return new Event(ev);
 		}
 
 		public static unsafe Event NoteOff(int channel, short pitch)
 		{
-			_lanvator_event_t* ev = NativeMethods.new_lanvator_event();
-			NativeMethods.lanvator_event_noteoff(ev, channel, pitch);
+			_fluid_event_t* ev = NativeMethods.new_fluid_event();
+			NativeMethods.fluid_event_noteoff(ev, channel, pitch);
 			return new Event(ev);
 		}
 
 		public static unsafe Event ControlChange(int channel, short controller, short value)
 		{
-			_lanvator_event_t* ev = NativeMethods.new_lanvator_event();
-			NativeMethods.lanvator_event_control_change(ev, channel, controller, value);
+			_fluid_event_t* ev = NativeMethods.new_fluid_event();
+			NativeMethods.fluid_event_control_change(ev, channel, controller, value);
 			return new Event(ev);
 		}
 
 		public static unsafe Event ProgChange(int channel, short patch)
 		{
-			_lanvator_event_t* ev = NativeMethods.new_lanvator_event();
-			NativeMethods.lanvator_event_program_change(ev, channel, patch);
+			_fluid_event_t* ev = NativeMethods.new_fluid_event();
+			NativeMethods.fluid_event_program_change(ev, channel, patch);
 			return new Event(ev);
 		}
 
 		public static unsafe Event PitchBend(int channel, int value)
 		{
-			_lanvator_event_t* ev = NativeMethods.new_lanvator_event();
-			NativeMethods.lanvator_event_pitch_bend(ev, channel, value);
+			_fluid_event_t* ev = NativeMethods.new_fluid_event();
+			NativeMethods.fluid_event_pitch_bend(ev, channel, value);
 			return new Event(ev);
 		}
 
 		public static unsafe Event Pan(int channel, short value)
 		{
-			_lanvator_event_t* ev = NativeMethods.new_lanvator_event();
-			NativeMethods.lanvator_event_pan(ev, channel, value);
+			_fluid_event_t* ev = NativeMethods.new_fluid_event();
+			NativeMethods.fluid_event_pan(ev, channel, value);
 			return new Event(ev);
 		}
 
 		public static unsafe Event Volume(int channel, short value)
 		{
-			_lanvator_event_t* ev = NativeMethods.new_lanvator_event();
-			NativeMethods.lanvator_event_volume(ev, channel, value);
+			_fluid_event_t* ev = NativeMethods.new_fluid_event();
+			NativeMethods.fluid_event_volume(ev, channel, value);
 			return new Event(ev);
 		}
 
@@ -90,7 +90,7 @@ namespace LanvaTorSynthWrapper
 		/// Returns the raw handle without transferring ownership. It becomes null after Dispose, so
 		/// pass it to the sequencer only while this Event is alive.
 		/// </summary>
-		public unsafe _lanvator_event_t* GetEventObject()
+		public unsafe _fluid_event_t* GetEventObject()
 		{
 			return ev;
 		}
@@ -100,7 +100,7 @@ namespace LanvaTorSynthWrapper
 		{
 			if (disposing)
 			{
-				NativeMethods.delete_lanvator_event(ev);
+				NativeMethods.delete_fluid_event(ev);
 				ev = null;
 			}
 			else { 

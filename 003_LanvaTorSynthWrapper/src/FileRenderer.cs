@@ -11,11 +11,11 @@ namespace LanvaTorSynthWrapper
 	{
 		public Synthesizer synth = null;
 		public Player player = null;
-		public unsafe _lanvator_file_renderer_t* renderer;
+		public unsafe _fluid_file_renderer_t* renderer;
 		public unsafe FileRenderer(Synthesizer synth)
 		{
 			this.synth = synth;
-			renderer = NativeMethods.new_lanvator_file_renderer(synth.GetSynthObject());
+			renderer = NativeMethods.new_fluid_file_renderer(synth.GetSynthObject());
 		}
 
 		~FileRenderer()
@@ -25,13 +25,13 @@ namespace LanvaTorSynthWrapper
 
 		unsafe void ReleaseRenderer()
 		{
-			NativeMethods.delete_lanvator_file_renderer(renderer);
+			NativeMethods.delete_fluid_file_renderer(renderer);
 			renderer = null;
 		}
 
 		public unsafe int ProcessBlock()
 		{
-			return NativeMethods.lanvator_file_renderer_process_block(renderer);
+			return NativeMethods.fluid_file_renderer_process_block(renderer);
 		}
 
 		/// <summary>
@@ -52,14 +52,14 @@ namespace LanvaTorSynthWrapper
 		public unsafe void Render()
 		{
 			Player player = this.player;
-			if (NativeMethods.lanvator_player_get_status(player.player) == 1)
+			if (NativeMethods.fluid_player_get_status(player.player) == 1)
 			{
 				// Stops when a block call returns nonzero or when the player no longer reports
 				// status 1.
-				while (NativeMethods.lanvator_file_renderer_process_block(renderer) == 0)
+				while (NativeMethods.fluid_file_renderer_process_block(renderer) == 0)
 				{
 					player = this.player;
-					if (NativeMethods.lanvator_player_get_status(player.player) != 1)
+					if (NativeMethods.fluid_player_get_status(player.player) != 1)
 						break;
 				}
 			}
@@ -70,7 +70,7 @@ namespace LanvaTorSynthWrapper
 		{
 			if (disposing)
 			{
-				NativeMethods.delete_lanvator_file_renderer(renderer);
+				NativeMethods.delete_fluid_file_renderer(renderer);
 				renderer = null;
 			}
 			else { 

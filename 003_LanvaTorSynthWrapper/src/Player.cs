@@ -8,15 +8,15 @@ namespace LanvaTorSynthWrapper
 	/// </summary>
 	public class Player : IDisposable
 	{
-		internal unsafe _lanvator_player_t* player;
+		internal unsafe _fluid_player_t* player;
 		public unsafe Player(Synthesizer synth, string filename)
 		{
 			// The native player exists before the file check. If the check throws, the
 			// constructor's caller never gets the object, and only the finalizer frees the player.
-			player = NativeMethods.new_lanvator_player(synth.GetSynthObject());
-			if (NativeMethods.lanvator_is_midifile(InteropHelper.StringToChar(filename)) != 1)
+			player = NativeMethods.new_fluid_player(synth.GetSynthObject());
+			if (NativeMethods.fluid_is_midifile(InteropHelper.StringToChar(filename)) != 1)
 				throw new Exception("Not a valid MIDI file.");
-			NativeMethods.lanvator_player_add(player, InteropHelper.StringToChar(filename));
+			NativeMethods.player_add(player, InteropHelper.StringToChar(filename));
 		}
 
 		~Player()
@@ -26,38 +26,38 @@ namespace LanvaTorSynthWrapper
 
 		unsafe void ReleasePlayer()
 		{
-			NativeMethods.delete_lanvator_player(player);
+			NativeMethods.delete_player(player);
 			player = null;
 		}
 
 		public unsafe int Status()
 		{
-			return NativeMethods.lanvator_player_get_status(player);
+			return NativeMethods.fluid_player_get_status(player);
 		}
 
 		public unsafe int CurrentTick()
 		{
-			return NativeMethods.lanvator_player_get_current_ticks(player);
+			return NativeMethods.fluid_player_get_current_tick(player);
 		}
 
 		public unsafe int TotalTicks()
 		{
-			return NativeMethods.lanvator_player_get_total_ticks(player);
+			return NativeMethods.fluid_player_get_total_ticks(player);
 		}
 
 		public unsafe double DeltaTime()
 		{
-			return NativeMethods.lanvator_player_get_delta_time(player);
+			return NativeMethods.player_get_delta_time(player);
 		}
 
 		public unsafe void Play()
 		{
-			NativeMethods.lanvator_player_play(player);
+			NativeMethods.fluid_player_play(player);
 		}
 
 		public unsafe void Stop()
 		{
-			NativeMethods.lanvator_player_stop(player);
+			NativeMethods.fluid_player_stop(player);
 		}
 
 		/// <summary>
@@ -67,7 +67,7 @@ namespace LanvaTorSynthWrapper
 		{
 			set
 			{
-				NativeMethods.lanvator_player_set_midi_tempo(player, value);
+				NativeMethods.fluid_player_set_midi_tempo(player, value);
 			}
 		}
 
@@ -76,7 +76,7 @@ namespace LanvaTorSynthWrapper
 		{
 			if (disposing)
 			{
-				NativeMethods.delete_lanvator_player(player);
+				NativeMethods.delete_player(player);
 				player = null;
 			}
 			else { 

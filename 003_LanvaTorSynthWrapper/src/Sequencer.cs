@@ -9,12 +9,13 @@ namespace LanvaTorSynthWrapper
 	/// </summary>
 	public class Sequencer : IDisposable
 	{
-		private unsafe _lanvator_sequencer_t* seq;
+		private unsafe _fluid_sequencer_t* seq;
 		private short seqSynthId;
 
 		public unsafe Sequencer()
 		{
-			seq = NativeMethods.new_lanvator_sequencer();
+			// No system timer: the sequencer follows the sample time of the synth registered with it.
+			seq = NativeMethods.new_fluid_sequencer2(0);
 		}
 
 		~Sequencer()
@@ -24,7 +25,7 @@ namespace LanvaTorSynthWrapper
 
 		unsafe void ReleaseSequencer()
 		{
-			NativeMethods.delete_lanvator_sequencer(seq);
+			NativeMethods.delete_fluid_sequencer(seq);
 			seq = null;
 		}
 
@@ -32,34 +33,34 @@ namespace LanvaTorSynthWrapper
 		{
 			// Registering another synth overwrites the stored id. Before any registration the id
 			// is 0, and the events are sent to that destination.
-			seqSynthId = NativeMethods.lanvator_sequencer_register_avnexsynth(seq, synth.GetSynthObject());
+			seqSynthId = NativeMethods.fluid_sequencer_register_fluidsynth(seq, synth.GetSynthObject());
 		}
 
 		public unsafe void PlayEvent(Event ev)
 		{
-			NativeMethods.lanvator_event_set_dest(ev.GetEventObject(), (int)seqSynthId);
-			NativeMethods.lanvator_sequencer_send_now(seq, ev.GetEventObject());
+			NativeMethods.fluid_event_set_dest(ev.GetEventObject(), seqSynthId);
+			NativeMethods.fluid_sequencer_send_now(seq, ev.GetEventObject());
 		}
 
 		public unsafe void PlayEventAt(Event ev, uint time, [MarshalAs(UnmanagedType.U1)] bool absolute)
 		{
-			NativeMethods.lanvator_event_set_dest(ev.GetEventObject(), (int)seqSynthId);
-			NativeMethods.lanvator_sequencer_send_at(seq, ev.GetEventObject(), time, absolute ? 1 : 0);
+			NativeMethods.fluid_event_set_dest(ev.GetEventObject(), seqSynthId);
+			NativeMethods.fluid_sequencer_send_at(seq, ev.GetEventObject(), time, absolute ? 1 : 0);
 		}
 
 		public unsafe uint GetCurrentTick()
 		{
-			return NativeMethods.lanvator_sequencer_get_tick(seq);
+			return NativeMethods.fluid_sequencer_get_tick(seq);
 		}
 
 		public unsafe double GetTickScale()
 		{
-			return NativeMethods.lanvator_sequencer_get_time_scale(seq);
+			return NativeMethods.fluid_sequencer_get_time_scale(seq);
 		}
 
 		public unsafe void SetTickScale(double tps)
 		{
-			NativeMethods.lanvator_sequencer_set_time_scale(seq, tps);
+			NativeMethods.fluid_sequencer_set_time_scale(seq, tps);
 		}
 
 		/// <summary>
@@ -68,12 +69,12 @@ namespace LanvaTorSynthWrapper
 		/// </summary>
 		public unsafe void SendNoteOn(int chan, short key, uint time)
 		{
-			_lanvator_event_t* ev = NativeMethods.new_lanvator_event();
-			NativeMethods.lanvator_event_set_source(ev, -1);
-			NativeMethods.lanvator_event_set_dest(ev, (int)seqSynthId);
-			NativeMethods.lanvator_event_noteon(ev, chan, key, 127);
-			NativeMethods.lanvator_sequencer_send_at(seq, ev, time, 1);
-			NativeMethods.delete_lanvator_event(ev);
+			_fluid_event_t* ev = NativeMethods.new_fluid_event();
+			NativeMethods.fluid_event_set_source(ev, -1);
+			NativeMethods.fluid_event_set_dest(ev, seqSynthId);
+			NativeMethods.fluid_event_noteon(ev, chan, key, 127);
+			NativeMethods.fluid_sequencer_send_at(seq, ev, time, 1);
+			NativeMethods.delete_fluid_event(ev);
 		}
 
 		[System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
@@ -81,7 +82,7 @@ namespace LanvaTorSynthWrapper
 		{
 			if (disposing)
 			{
-				NativeMethods.delete_lanvator_sequencer(seq);
+				NativeMethods.delete_fluid_sequencer(seq);
 				seq = null;
 			}
 			else { 

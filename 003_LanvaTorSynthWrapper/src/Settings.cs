@@ -8,20 +8,20 @@ namespace LanvaTorSynthWrapper
 	/// </summary>
 	public class Settings : IDisposable
 	{
-		public unsafe _lanvator_hashtable_t* settings;
+		public unsafe _fluid_hashtable_t* settings;
 		public unsafe void SetInt(string settingName, int settingValue)
 		{
-			NativeMethods.lanvator_settings_setint(settings, InteropHelper.StringToChar(settingName), settingValue);
+			NativeMethods.fluid_settings_setint(settings, InteropHelper.StringToChar(settingName), settingValue);
 		}
 
 		public unsafe void SetStr(string settingName, string settingValue)
 		{
-			NativeMethods.lanvator_settings_setstr(settings, InteropHelper.StringToChar(settingName), InteropHelper.StringToChar(settingValue));
+			NativeMethods.fluid_settings_setstr(settings, InteropHelper.StringToChar(settingName), InteropHelper.StringToChar(settingValue));
 		}
 
 		public unsafe void SetNum(string settingName, double settingValue)
 		{
-			NativeMethods.lanvator_settings_setnum(settings, InteropHelper.StringToChar(settingName), settingValue);
+			NativeMethods.fluid_settings_setnum(settings, InteropHelper.StringToChar(settingName), settingValue);
 		}
 
 		/// <summary>
@@ -30,12 +30,12 @@ namespace LanvaTorSynthWrapper
 		/// </summary>
 		public unsafe string GetStrDefault(string settingName)
 		{
-			return new string(NativeMethods.lanvator_settings_getstr_default(settings, InteropHelper.StringToChar(settingName)));
+			return new string(NativeMethods.fluid_settings_getstr_default(settings, InteropHelper.StringToChar(settingName)));
 		}
 
 		public unsafe Settings()
 		{
-			settings = NativeMethods.new_lanvator_settings();
+			settings = NativeMethods.new_fluid_settings();
 		}
 
 		~Settings()
@@ -45,7 +45,7 @@ namespace LanvaTorSynthWrapper
 
 		unsafe void ReleaseSettings()
 		{
-			NativeMethods.delete_lanvator_settings(settings);
+			NativeMethods.delete_fluid_settings(settings);
 			settings = null;
 		}
 
@@ -54,7 +54,7 @@ namespace LanvaTorSynthWrapper
 			set
 			{
 				string settingName = "synth.gain";
-				NativeMethods.lanvator_settings_setnum(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.fluid_settings_setnum(settings, InteropHelper.StringToChar(settingName), value);
 			}
 		}
 
@@ -63,7 +63,7 @@ namespace LanvaTorSynthWrapper
 			set
 			{
 				string settingName = "synth.sample-rate";
-				NativeMethods.lanvator_settings_setnum(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.fluid_settings_setnum(settings, InteropHelper.StringToChar(settingName), value);
 			}
 		}
 
@@ -72,7 +72,7 @@ namespace LanvaTorSynthWrapper
 			set
 			{
 				string settingName = "synth.polyphony";
-				NativeMethods.lanvator_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.fluid_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
 			}
 		}
 
@@ -81,7 +81,7 @@ namespace LanvaTorSynthWrapper
 			set
 			{
 				string settingName = "synth.midi-channels";
-				NativeMethods.lanvator_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.fluid_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
 			}
 		}
 
@@ -90,7 +90,7 @@ namespace LanvaTorSynthWrapper
 			set
 			{
 				string settingName = "synth.audio-groups";
-				NativeMethods.lanvator_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.fluid_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
 			}
 		}
 
@@ -99,7 +99,7 @@ namespace LanvaTorSynthWrapper
 			set
 			{
 				string settingName = "synth.audio-channels";
-				NativeMethods.lanvator_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.fluid_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
 			}
 		}
 
@@ -108,7 +108,7 @@ namespace LanvaTorSynthWrapper
 			set
 			{
 				string settingName = "synth.effects-channels";
-				NativeMethods.lanvator_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.fluid_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
 			}
 		}
 
@@ -117,7 +117,7 @@ namespace LanvaTorSynthWrapper
 			set
 			{
 				string settingName = "audio.driver";
-				NativeMethods.lanvator_settings_setstr(settings, InteropHelper.StringToChar(settingName), InteropHelper.StringToChar(value));
+				NativeMethods.fluid_settings_setstr(settings, InteropHelper.StringToChar(settingName), InteropHelper.StringToChar(value));
 			}
 		}
 
@@ -126,7 +126,7 @@ namespace LanvaTorSynthWrapper
 			set
 			{
 				string settingName = "audio.periods";
-				NativeMethods.lanvator_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.fluid_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
 			}
 		}
 
@@ -135,7 +135,7 @@ namespace LanvaTorSynthWrapper
 			set
 			{
 				string settingName = "audio.period-size";
-				NativeMethods.lanvator_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.fluid_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
 			}
 		}
 
@@ -144,7 +144,7 @@ namespace LanvaTorSynthWrapper
 			set
 			{
 				string settingName = "audio.sample-format";
-				NativeMethods.lanvator_settings_setstr(settings, InteropHelper.StringToChar(settingName), InteropHelper.StringToChar(value));
+				NativeMethods.fluid_settings_setstr(settings, InteropHelper.StringToChar(settingName), InteropHelper.StringToChar(value));
 			}
 		}
 
@@ -152,7 +152,7 @@ namespace LanvaTorSynthWrapper
 		/// Exposes the raw table without transferring ownership; it is deleted on Dispose or
 		/// finalization, so callers must not keep it beyond this object's lifetime.
 		/// </summary>
-		public unsafe _lanvator_hashtable_t* GetSettingsObject()
+		public unsafe _fluid_hashtable_t* GetSettingsObject()
 		{
 			return settings;
 		}
@@ -166,7 +166,7 @@ namespace LanvaTorSynthWrapper
 		{
 			if (disposing)
 			{
-				NativeMethods.delete_lanvator_settings(settings);
+				NativeMethods.delete_fluid_settings(settings);
 				settings = null;
 			}
 			else { 

@@ -9,12 +9,12 @@ namespace LanvaTorSynthWrapper
 	/// </summary>
 	public class Synthesizer : IDisposable
 	{
-		private unsafe _lanvator_synth_t* synth;
+		private unsafe _fluid_synth_t* synth;
 		private Settings settingsObj;
 		public unsafe Synthesizer(Settings settings)
 		{
-			_lanvator_hashtable_t* settingsObj = settings.settings;
-			synth = NativeMethods.new_lanvator_synth(settingsObj);
+			_fluid_hashtable_t* settingsObj = settings.settings;
+			synth = NativeMethods.new_fluid_synth(settingsObj);
 			this.settingsObj = settings;
 		}
 
@@ -25,113 +25,113 @@ namespace LanvaTorSynthWrapper
 
 		unsafe void ReleaseSynth()
 		{
-			NativeMethods.delete_lanvator_synth(synth);
+			NativeMethods.delete_fluid_synth(synth);
 			synth = null;
 		}
 
 		public unsafe float Get_Gain()
 		{
-			return NativeMethods.lanvator_synth_get_gain(synth);
+			return NativeMethods.fluid_synth_get_gain(synth);
 		}
 
 		public unsafe void Set_Gain(float gain)
 		{
-			NativeMethods.lanvator_synth_set_gain(synth, gain);
+			NativeMethods.fluid_synth_set_gain(synth, gain);
 		}
 
 		public unsafe int Get_Chorus_Stages()
 		{
-			return NativeMethods.lanvator_synth_get_chorus_nr(synth);
+			return NativeMethods.fluid_synth_get_chorus_nr(synth);
 		}
 
 		public unsafe void AllNotesOff(int channel)
 		{
-			NativeMethods.lanvator_synth_all_notes_off(synth, channel);
+			NativeMethods.fluid_synth_all_notes_off(synth, channel);
 		}
 
 		public unsafe double Get_Chorus_Level()
 		{
-			return NativeMethods.lanvator_synth_get_chorus_level(synth);
+			return NativeMethods.fluid_synth_get_chorus_level(synth);
 		}
 
 		public unsafe double Get_Chorus_Speed()
 		{
-			return NativeMethods.lanvator_synth_get_chorus_speed_Hz(synth);
+			return NativeMethods.fluid_synth_get_chorus_speed(synth);
 		}
 
 		public unsafe double Get_Chorus_Depth()
 		{
-			return NativeMethods.lanvator_synth_get_chorus_depth_ms(synth);
+			return NativeMethods.fluid_synth_get_chorus_depth(synth);
 		}
 
 		public unsafe int Get_Chorus_Type()
 		{
-			return NativeMethods.lanvator_synth_get_chorus_type(synth);
+			return NativeMethods.fluid_synth_get_chorus_type(synth);
 		}
 
 		public unsafe double Get_Reverb_Roomsize()
 		{
-			return NativeMethods.lanvator_synth_get_reverb_roomsize(synth);
+			return NativeMethods.fluid_synth_get_reverb_roomsize(synth);
 		}
 
 		public unsafe double Get_Reverb_Damp()
 		{
-			return NativeMethods.lanvator_synth_get_reverb_damp(synth);
+			return NativeMethods.fluid_synth_get_reverb_damp(synth);
 		}
 
 		public unsafe double Get_Reverb_Level()
 		{
-			return NativeMethods.lanvator_synth_get_reverb_level(synth);
+			return NativeMethods.fluid_synth_get_reverb_level(synth);
 		}
 
 		public unsafe double Get_Reverb_Width()
 		{
-			return NativeMethods.lanvator_synth_get_reverb_width(synth);
+			return NativeMethods.fluid_synth_get_reverb_width(synth);
 		}
 
 		public unsafe void Chorus(int ChorusStages, double Level, double SpeedHz, double DepthMs, int Type)
 		{
-			NativeMethods.lanvator_synth_set_chorus(synth, ChorusStages, Level, SpeedHz, DepthMs, Type);
+			NativeMethods.fluid_synth_set_chorus(synth, ChorusStages, Level, SpeedHz, DepthMs, Type);
 		}
 
 		public unsafe void Chorus([MarshalAs(UnmanagedType.U1)] bool enabled)
 		{
 			if (enabled)
 			{
-				NativeMethods.lanvator_synth_set_chorus_on(synth, 1);
+				NativeMethods.fluid_synth_set_chorus_on(synth, 1);
 				return;
 			}
-			NativeMethods.lanvator_synth_set_chorus_on(synth, 0);
+			NativeMethods.fluid_synth_set_chorus_on(synth, 0);
 		}
 
 		public unsafe void Reverb(double RoomSize, double Damping, double Width, double Level)
 		{
-			NativeMethods.lanvator_synth_set_reverb(synth, RoomSize, Damping, Width, Level);
+			NativeMethods.fluid_synth_set_reverb(synth, RoomSize, Damping, Width, Level);
 		}
 
 		public unsafe void Reverb([MarshalAs(UnmanagedType.U1)] bool enabled)
 		{
 			if (enabled)
 			{
-				NativeMethods.lanvator_synth_set_reverb_on(synth, 1);
+				NativeMethods.fluid_synth_set_reverb_on(synth, 1);
 				return;
 			}
-			NativeMethods.lanvator_synth_set_reverb_on(synth, 0);
+			NativeMethods.fluid_synth_set_reverb_on(synth, 0);
 		}
 
 		public unsafe void ChannelPressure(int channel, int value)
 		{
-			NativeMethods.lanvator_synth_channel_pressure(synth, channel, value);
+			NativeMethods.fluid_synth_channel_pressure(synth, channel, value);
 		}
 
 		public unsafe void NoteOn(int channel, short pitch, short velocity)
 		{
-			NativeMethods.lanvator_synth_noteon(synth, channel, pitch, velocity);
+			NativeMethods.fluid_synth_noteon(synth, channel, pitch, velocity);
 		}
 
 		public unsafe void NoteOff(int channel, short pitch)
 		{
-			NativeMethods.lanvator_synth_noteoff(synth, channel, pitch);
+			NativeMethods.fluid_synth_noteoff(synth, channel, pitch);
 		}
 
 		/// <summary>
@@ -140,22 +140,22 @@ namespace LanvaTorSynthWrapper
 		/// </summary>
 		public unsafe void ProgChange(int channel, int prog, int bank, int id)
 		{
-			NativeMethods.lanvator_synth_program_select(synth, channel, (uint)id, (uint)bank, (uint)prog);
+			NativeMethods.fluid_synth_program_select(synth, channel, (uint)id, (uint)bank, (uint)prog);
 		}
 
 		public unsafe void ProgChange(int channel, int prog)
 		{
-			NativeMethods.lanvator_synth_program_change(synth, channel, prog);
+			NativeMethods.fluid_synth_program_change(synth, channel, prog);
 		}
 
 		public unsafe void ControllerChange(int channel, int controller, int value)
 		{
-			NativeMethods.lanvator_synth_cc(synth, channel, controller, value);
+			NativeMethods.fluid_synth_cc(synth, channel, controller, value);
 		}
 
 		public unsafe void PitchBend(int channel, short value)
 		{
-			NativeMethods.lanvator_synth_pitch_bend(synth, channel, value);
+			NativeMethods.fluid_synth_pitch_bend(synth, channel, value);
 		}
 
 		/// <summary>
@@ -164,12 +164,12 @@ namespace LanvaTorSynthWrapper
 		/// </summary>
 		public unsafe void PitchWheel(int channel, int value)
 		{
-			NativeMethods.lanvator_synth_pitch_wheel_sens(synth, channel, value);
+			NativeMethods.fluid_synth_pitch_wheel_sens(synth, channel, value);
 		}
 
 		public unsafe void BankSelect(int channel, uint bank)
 		{
-			NativeMethods.lanvator_synth_bank_select(synth, channel, bank);
+			NativeMethods.fluid_synth_bank_select(synth, channel, bank);
 		}
 
 		/// <summary>
@@ -179,9 +179,9 @@ namespace LanvaTorSynthWrapper
 		/// </summary>
 		public unsafe int SFontLoad(string path)
 		{
-			if (NativeMethods.lanvator_is_soundfont(InteropHelper.StringToChar(path)) != 1)
+			if (NativeMethods.fluid_is_soundfont(InteropHelper.StringToChar(path)) != 1)
 				throw new Exception("Not a valid soundfont filename.");
-			int num = NativeMethods.lanvator_synth_sfload(synth, InteropHelper.StringToChar(path), 1);
+			int num = NativeMethods.fluid_synth_sfload(synth, InteropHelper.StringToChar(path), 1);
 			if (num == -1)
 				throw new Exception("Error loading file.");
 			return num;
@@ -189,23 +189,23 @@ namespace LanvaTorSynthWrapper
 
 		public unsafe void SFontUnload(uint id, [MarshalAs(UnmanagedType.U1)] bool reset)
 		{
-			NativeMethods.lanvator_synth_sfunload(synth, id, reset ? 1 : 0);
+			NativeMethods.fluid_synth_sfunload(synth, id, reset ? 1 : 0);
 		}
 
 		public unsafe void SelectSoundFont(int channel, int id)
 		{
-			NativeMethods.lanvator_synth_sfont_select(synth, channel, (uint)id);
+			NativeMethods.fluid_synth_sfont_select(synth, channel, (uint)id);
 		}
 
 		public unsafe int SoundFontCount
 		{
 			get
 			{
-				return NativeMethods.lanvator_synth_sfcount(synth);
+				return NativeMethods.fluid_synth_sfcount(synth);
 			}
 		}
 
-		public unsafe _lanvator_synth_t* GetSynthObject()
+		public unsafe _fluid_synth_t* GetSynthObject()
 		{
 			return synth;
 		}
@@ -217,12 +217,12 @@ namespace LanvaTorSynthWrapper
 
 		public unsafe double GetCPULoad()
 		{
-			return NativeMethods.lanvator_synth_get_cpu_load(synth);
+			return NativeMethods.fluid_synth_get_cpu_load(synth);
 		}
 
 		public unsafe void Reset()
 		{
-			NativeMethods.lanvator_synth_system_reset(synth);
+			NativeMethods.fluid_synth_system_reset(synth);
 		}
 
 		/// <summary>
@@ -234,7 +234,7 @@ namespace LanvaTorSynthWrapper
 		{
 			int num = length << 2;
 			sbyte* ptr = (sbyte*)NativeMethods.malloc((uint)num);
-			NativeMethods.lanvator_synth_write_s16(synth, length, (void*)ptr, 0, 2, (void*)ptr, 1, 2);
+			NativeMethods.fluid_synth_write_s16(synth, length, (void*)ptr, 0, 2, (void*)ptr, 1, 2);
 			short[] array;
 			int num2 = length * 2;
 			array = new short[num2];
@@ -248,7 +248,7 @@ namespace LanvaTorSynthWrapper
 		{
 			int num;
 			// Only a native result of exactly 1 counts as a soundfont.
-			if (NativeMethods.lanvator_is_soundfont(InteropHelper.StringToChar(filename)) == 1)
+			if (NativeMethods.fluid_is_soundfont(InteropHelper.StringToChar(filename)) == 1)
 			{
 				num = 1;
 			}
@@ -264,7 +264,7 @@ namespace LanvaTorSynthWrapper
 		{
 			if (disposing)
 			{
-				NativeMethods.delete_lanvator_synth(synth);
+				NativeMethods.delete_fluid_synth(synth);
 				synth = null;
 			}
 			else { 
