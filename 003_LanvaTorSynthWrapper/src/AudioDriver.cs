@@ -12,8 +12,7 @@ namespace LanvaTorSynthWrapper
 		unsafe _fluid_audio_driver_t* driver;
 		public unsafe AudioDriver(Settings settings, Synthesizer synth)
 		{
-			_fluid_hashtable_t* settingsObj = settings.settings;
-			driver = NativeMethods.new_fluid_audio_driver(settingsObj, synth.GetSynthObject());
+			driver = NativeMethods.new_fluid_audio_driver(settings.settings, synth.GetSynthObject());
 		}
 
 		~AudioDriver()

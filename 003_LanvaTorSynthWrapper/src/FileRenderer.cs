@@ -51,14 +51,12 @@ namespace LanvaTorSynthWrapper
 
 		public unsafe void Render()
 		{
-			Player player = this.player;
 			if (NativeMethods.fluid_player_get_status(player.player) == 1)
 			{
 				// Stops when a block call returns nonzero or when the player no longer reports
 				// status 1.
 				while (NativeMethods.fluid_file_renderer_process_block(renderer) == 0)
 				{
-					player = this.player;
 					if (NativeMethods.fluid_player_get_status(player.player) != 1)
 						break;
 				}

@@ -53,8 +53,7 @@ namespace LanvaTorSynthWrapper
 		{
 			set
 			{
-				string settingName = "synth.gain";
-				NativeMethods.fluid_settings_setnum(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.fluid_settings_setnum(settings, InteropHelper.StringToChar("synth.gain"), value);
 			}
 		}
 
@@ -62,8 +61,7 @@ namespace LanvaTorSynthWrapper
 		{
 			set
 			{
-				string settingName = "synth.sample-rate";
-				NativeMethods.fluid_settings_setnum(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.fluid_settings_setnum(settings, InteropHelper.StringToChar("synth.sample-rate"), value);
 			}
 		}
 
@@ -71,8 +69,7 @@ namespace LanvaTorSynthWrapper
 		{
 			set
 			{
-				string settingName = "synth.polyphony";
-				NativeMethods.fluid_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.fluid_settings_setint(settings, InteropHelper.StringToChar("synth.polyphony"), value);
 			}
 		}
 
@@ -80,8 +77,7 @@ namespace LanvaTorSynthWrapper
 		{
 			set
 			{
-				string settingName = "synth.midi-channels";
-				NativeMethods.fluid_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.fluid_settings_setint(settings, InteropHelper.StringToChar("synth.midi-channels"), value);
 			}
 		}
 
@@ -89,8 +85,7 @@ namespace LanvaTorSynthWrapper
 		{
 			set
 			{
-				string settingName = "synth.audio-groups";
-				NativeMethods.fluid_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.fluid_settings_setint(settings, InteropHelper.StringToChar("synth.audio-groups"), value);
 			}
 		}
 
@@ -98,8 +93,7 @@ namespace LanvaTorSynthWrapper
 		{
 			set
 			{
-				string settingName = "synth.audio-channels";
-				NativeMethods.fluid_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.fluid_settings_setint(settings, InteropHelper.StringToChar("synth.audio-channels"), value);
 			}
 		}
 
@@ -107,8 +101,7 @@ namespace LanvaTorSynthWrapper
 		{
 			set
 			{
-				string settingName = "synth.effects-channels";
-				NativeMethods.fluid_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.fluid_settings_setint(settings, InteropHelper.StringToChar("synth.effects-channels"), value);
 			}
 		}
 
@@ -116,8 +109,7 @@ namespace LanvaTorSynthWrapper
 		{
 			set
 			{
-				string settingName = "audio.driver";
-				NativeMethods.fluid_settings_setstr(settings, InteropHelper.StringToChar(settingName), InteropHelper.StringToChar(value));
+				NativeMethods.fluid_settings_setstr(settings, InteropHelper.StringToChar("audio.driver"), InteropHelper.StringToChar(value));
 			}
 		}
 
@@ -125,8 +117,7 @@ namespace LanvaTorSynthWrapper
 		{
 			set
 			{
-				string settingName = "audio.periods";
-				NativeMethods.fluid_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.fluid_settings_setint(settings, InteropHelper.StringToChar("audio.periods"), value);
 			}
 		}
 
@@ -134,8 +125,7 @@ namespace LanvaTorSynthWrapper
 		{
 			set
 			{
-				string settingName = "audio.period-size";
-				NativeMethods.fluid_settings_setint(settings, InteropHelper.StringToChar(settingName), value);
+				NativeMethods.fluid_settings_setint(settings, InteropHelper.StringToChar("audio.period-size"), value);
 			}
 		}
 
@@ -143,8 +133,7 @@ namespace LanvaTorSynthWrapper
 		{
 			set
 			{
-				string settingName = "audio.sample-format";
-				NativeMethods.fluid_settings_setstr(settings, InteropHelper.StringToChar(settingName), InteropHelper.StringToChar(value));
+				NativeMethods.fluid_settings_setstr(settings, InteropHelper.StringToChar("audio.sample-format"), InteropHelper.StringToChar(value));
 			}
 		}
 

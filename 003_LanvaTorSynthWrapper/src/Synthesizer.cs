@@ -13,8 +13,7 @@ namespace LanvaTorSynthWrapper
 		private Settings settingsObj;
 		public unsafe Synthesizer(Settings settings)
 		{
-			_fluid_hashtable_t* settingsObj = settings.settings;
-			synth = NativeMethods.new_fluid_synth(settingsObj);
+			synth = NativeMethods.new_fluid_synth(settings.settings);
 			this.settingsObj = settings;
 		}
 
@@ -232,31 +231,21 @@ namespace LanvaTorSynthWrapper
 		/// </summary>
 		public unsafe short[] FillBuffer(int length)
 		{
-			int num = length << 2;
-			sbyte* ptr = (sbyte*)NativeMethods.malloc((uint)num);
-			NativeMethods.fluid_synth_write_s16(synth, length, (void*)ptr, 0, 2, (void*)ptr, 1, 2);
-			short[] array;
-			int num2 = length * 2;
-			array = new short[num2];
-			Marshal.Copy(new IntPtr((void*)ptr), array, 0, num2);
-			NativeMethods.free(ptr);
-			return array;
+			int byteCount = length << 2;
+			void* buffer = NativeMethods.malloc((uint)byteCount);
+			NativeMethods.fluid_synth_write_s16(synth, length, buffer, 0, 2, buffer, 1, 2);
+			int sampleCount = length * 2;
+			short[] samples = new short[sampleCount];
+			Marshal.Copy(new IntPtr(buffer), samples, 0, sampleCount);
+			NativeMethods.free(buffer);
+			return samples;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public static unsafe bool IsSoundFont(string filename)
 		{
-			int num;
 			// Only a native result of exactly 1 counts as a soundfont.
-			if (NativeMethods.fluid_is_soundfont(InteropHelper.StringToChar(filename)) == 1)
-			{
-				num = 1;
-			}
-			else
-			{
-				num = 0;
-			}
-			return num != 0;
+			return NativeMethods.fluid_is_soundfont(InteropHelper.StringToChar(filename)) == 1;
 		}
 
 		[System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
