@@ -45,7 +45,7 @@ namespace DorlaTor
         /// <summary>
         /// OK button.
         /// </summary>
-        private System.Windows.Forms.Button button1;
+        private System.Windows.Forms.Button buttonOK;
 
         /// <summary>
         /// Copy computer information to the clipboard button.
@@ -254,7 +254,7 @@ namespace DorlaTor
             this.textBoxComputer = new System.Windows.Forms.TextBox();
             this.tabPageCopyrights = new System.Windows.Forms.TabPage();
             this.webBrowserCopyrights = new System.Windows.Forms.WebBrowser();
-            this.button1 = new System.Windows.Forms.Button();
+            this.buttonOK = new System.Windows.Forms.Button();
             this.buttonCopyInfo = new System.Windows.Forms.Button();
             this.tabAboutPages.SuspendLayout();
             this.tabPageGeneral.SuspendLayout();
@@ -369,15 +369,15 @@ namespace DorlaTor
             this.webBrowserCopyrights.TabIndex = 0;
             this.webBrowserCopyrights.WebBrowserShortcutsEnabled = false;
             // 
-            // button1
+            // buttonOK
             // 
-            this.button1.DialogResult = System.Windows.Forms.DialogResult.OK;
-            this.button1.Location = new System.Drawing.Point(359, 280);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(102, 23);
-            this.button1.TabIndex = 1;
-            this.button1.Text = "OK";
-            this.button1.UseVisualStyleBackColor = true;
+            this.buttonOK.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.buttonOK.Location = new System.Drawing.Point(359, 280);
+            this.buttonOK.Name = "buttonOK";
+            this.buttonOK.Size = new System.Drawing.Size(102, 23);
+            this.buttonOK.TabIndex = 1;
+            this.buttonOK.Text = "OK";
+            this.buttonOK.UseVisualStyleBackColor = true;
             // 
             // buttonCopyInfo
             // 
@@ -395,7 +395,7 @@ namespace DorlaTor
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(471, 313);
             this.Controls.Add(this.buttonCopyInfo);
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.buttonOK);
             this.Controls.Add(this.tabAboutPages);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.Fixed3D;
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
