@@ -68,7 +68,7 @@ namespace CyviZo
         private List<string> SuccessedFiles = new List<string>();
         private List<string> FailedFiles = new List<string>();
 
-        private DispatcherTimer dt = new DispatcherTimer();
+        private DispatcherTimer progressTimer = new DispatcherTimer();
 
 
         private DoubleAnimation daShowOpacity = new DoubleAnimation(1, new Duration(TimeSpan.FromSeconds(0.2)));
@@ -194,8 +194,8 @@ namespace CyviZo
             imgTotal.Width = 0;
             imgCurrent.Width = 0;
 
-            dt.Tick += dt_Tick;
-            dt.Interval = TimeSpan.FromMilliseconds(100);
+            progressTimer.Tick += progressTimer_Tick;
+            progressTimer.Interval = TimeSpan.FromMilliseconds(100);
             SoundfontPath = AppDomain.CurrentDomain.BaseDirectory + @"\Soundfonts\Default.sf2";
 
             LoadSoundfont(SoundfontPath);
@@ -1165,26 +1165,26 @@ namespace CyviZo
                     // Reset for every file, because a previous FLAC/WAV file leaves these at
                     // "flac" and 1.
                     AudiolizeProcessFactor = 0.5;
-                    Configuration GlobalConfigManager = MessagingManager.GetObject().GlobalConfiguration;
+                    Configuration GlobalConfig = MessagingManager.GetObject().GlobalConfiguration;
 
                     switch (Config.SelectedCodec)
                     {
                         case 0: // MP3
 
                             encoder = new LanvaTor.MediaEncoder.MP3Encoder();
-                            ConfigurationUtil.BindEncoderSettings(GlobalConfigManager, encoder);
+                            ConfigurationUtil.BindEncoderSettings(GlobalConfig, encoder);
                             break;
 
                         case 1: // AAC
 
                             encoder = new LanvaTor.MediaEncoder.AACEncoder();
-                            ConfigurationUtil.BindEncoderSettings(GlobalConfigManager, encoder);
+                            ConfigurationUtil.BindEncoderSettings(GlobalConfig, encoder);
                             break;
 
                         case 2: // OGG
 
                             encoder = new LanvaTor.MediaEncoder.OGGEncoder();
-                            ConfigurationUtil.BindEncoderSettings(GlobalConfigManager, encoder);
+                            ConfigurationUtil.BindEncoderSettings(GlobalConfig, encoder);
                             break;
 
                         case 3: // FLAC
@@ -1237,22 +1237,22 @@ namespace CyviZo
 
 
 
-                        string SameTempDest = "";
+                        string EncodedDest = "";
                         // Location 0 writes beside the source and keeps the MIDI extension, so
                         // song.mid becomes song.mid.mp3. Any other location puts the same name in
                         // SelectedSaveDestination.
                         if (FileSavingLocation == 0)
-                            SameTempDest = finfo.FullName + "." + encoder.EncoderFileExtension;
+                            EncodedDest = finfo.FullName + "." + encoder.EncoderFileExtension;
                         else
-                            SameTempDest = System.IO.Path.Combine(SelectedSaveDestination, finfo.Name + "." + encoder.EncoderFileExtension);
+                            EncodedDest = System.IO.Path.Combine(SelectedSaveDestination, finfo.Name + "." + encoder.EncoderFileExtension);
 
-                        string InstantDest;
+                        string ProcessedDest;
                         // A false result means the file is skipped. It lands in neither
                         // SuccessedFiles nor FailedFiles, and CurrentFile is advanced here because
                         // continue bypasses the increment at the end of the loop.
-                        if (ProcessPath(SameTempDest, out InstantDest))
+                        if (ProcessPath(EncodedDest, out ProcessedDest))
                         {
-                            encoder.OutputFile = InstantDest;
+                            encoder.OutputFile = ProcessedDest;
                         }
                         else
                         {
@@ -1270,10 +1270,10 @@ namespace CyviZo
                         else
                             FileName = System.IO.Path.Combine(SelectedSaveDestination, finfo.Name + "." + LosslessExtension);
 
-                        string InstantDest;
-                        if (ProcessPath(FileName, out InstantDest))
+                        string ProcessedDest;
+                        if (ProcessPath(FileName, out ProcessedDest))
                         {
-                            FileName = InstantDest;
+                            FileName = ProcessedDest;
                         }
                         else
                         {
@@ -1318,7 +1318,7 @@ namespace CyviZo
 
                     // The timer polls the player's tick position every 100 ms while the file
                     // renders. The polling runs on the UI thread.
-                    dt.Start();
+                    progressTimer.Start();
                     renderPlayer.Play();
                     renderer.Render();
 
@@ -1336,7 +1336,7 @@ namespace CyviZo
                     // This runs for every file, including failed and skipped ones, so the timer
                     // never keeps polling and the engine objects are released before the next
                     // file.
-                    dt.Stop();
+                    progressTimer.Stop();
                     if (renderPlayer != null)
                         renderPlayer.Dispose();
                     if (renderer != null)
@@ -1444,12 +1444,12 @@ namespace CyviZo
             ShowOpacity(lbInstruction);
         }
 
-        void dt_Tick(object sender, EventArgs e)
+        void progressTimer_Tick(object sender, EventArgs e)
         {
             // Rendering fills the current-file bar only up to AudiolizeProcessFactor. For
             // MP3/AAC/OGG that is 0.5, and the encoder fills the rest. For FLAC/WAV it is 1
             // because rendering is the whole job.
-            SetCurrentPercentage(((double)renderPlayer.CurrentTick()) / ((double)renderPlayer.TotalTicks()) * AudiolizeProcessFactor);
+            SetCurrentPercentage((double)renderPlayer.CurrentTick() / renderPlayer.TotalTicks() * AudiolizeProcessFactor);
 
         }
 
